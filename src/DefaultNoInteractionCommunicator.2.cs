@@ -20,7 +20,7 @@ namespace Garretor.Comms.Communicators
     /// </summary>
     /// <typeparam name="TAddress"></typeparam>
     /// <typeparam name="TEle"></typeparam>
-    public class DefaultNoInteractionCommunicator<TAddress, TEle> : INoInteractionCommunicator<TAddress, TEle>
+    public class DefaultNoInteractionCommunicator<TAddress, TEle> : INoInteractionCommunicator<TAddress>
     {
         /// <summary>
         /// Owned here: disposed when this communicator is disposed.

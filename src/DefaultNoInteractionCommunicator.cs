@@ -149,10 +149,9 @@ namespace Garretor.Comms.Communicators
 				}
 				else
 				{
-					// On a failed deserialize the partial output is still cast and returned with
-					// FormatUnsuitable; if it is null and TResult is a value type, the cast throws
-					// and is logged and rethrown below.
-					return new ExecuteResult<TResult>(ExecuteCode.FormatUnsuitable, (TResult)output);
+					// On a failed deserialize the partial output is still returned with
+					// FormatUnsuitable; a null output becomes default(TResult).
+					return new ExecuteResult<TResult>(ExecuteCode.FormatUnsuitable, (TResult)(output ?? default(TResult)));
 				}
 			}
 			catch (Exception err)
