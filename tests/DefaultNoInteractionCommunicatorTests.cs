@@ -101,20 +101,23 @@ namespace Garretor.Comms.Tests
 
 		[Fact]
 		public void AccessorExceptionsAreLoggedUnderTheMethodNameAndRethrown()
-		{
-			var calls = new (string Name, Action Call)[]
-			{
+			=> AssertLoggedAndRethrown(this._logger,
 				("GetEle", () => this._communicator.GetEle(16)),
 				("SetData", () => this._communicator.SetData(16, true)),
 				("GetData", () => this._communicator.GetData<bool>(16)),
 				("GetData", () => this._communicator.GetData(typeof(bool), 16)),
-				("GetData", () => this._communicator.GetData(16, new Coordinate())),
-			};
+				("GetData", () => this._communicator.GetData(16, new Coordinate())));
+
+		/// <summary>
+		/// Each call throws, and the logger's latest record holds that exception under the name.
+		/// </summary>
+		internal static void AssertLoggedAndRethrown(FakeLogger logger, params (string Name, Action Call)[] calls)
+		{
 			foreach (var (name, call) in calls)
 			{
 				var thrown = Assert.ThrowsAny<ArgumentException>(call);
-				Assert.Equal(name, this._logger.LatestRecord.Message);
-				Assert.Same(thrown, this._logger.LatestRecord.Exception);
+				Assert.Equal(name, logger.LatestRecord.Message);
+				Assert.Same(thrown, logger.LatestRecord.Exception);
 			}
 		}
 
@@ -168,19 +171,9 @@ namespace Garretor.Comms.Tests
 
 		[Fact]
 		public void AccessorExceptionsAreLoggedUnderTheMethodNameAndRethrown()
-		{
-			var calls = new (string Name, Action Call)[]
-			{
+			=> DefaultNoInteractionCommunicatorTests.AssertLoggedAndRethrown(this._logger,
 				("GetEle", () => this._older.GetEle(8)),
 				("SetData", () => this._communicator.SetData(8, true)),
-				("GetData", () => this._communicator.GetData<bool>(8)),
-			};
-			foreach (var (name, call) in calls)
-			{
-				var thrown = Assert.ThrowsAny<ArgumentException>(call);
-				Assert.Equal(name, this._logger.LatestRecord.Message);
-				Assert.Same(thrown, this._logger.LatestRecord.Exception);
-			}
-		}
+				("GetData", () => this._communicator.GetData<bool>(8)));
 	}
 }
