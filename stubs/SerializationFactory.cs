@@ -20,7 +20,10 @@ namespace Garretor.Comms.Stubs
 		public IDeserializer<T, short> GetDeserializer<T>() => (IDeserializer<T, short>)this._serializations[typeof(T)];
 		public ISerializer<object, short> GetSerializer(Type type) => this._serializations[type];
 		public (IDeserialization<short> deserialization, int blockCount) GetDeserializer(Type type)
-			=> (this._serializations[type], this._serializations[type].Length);
+		{
+			var serialization = this._serializations[type];
+			return (serialization, serialization.Length);
+		}
 	}
 
 	/// <summary>
