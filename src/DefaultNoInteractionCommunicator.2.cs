@@ -118,12 +118,9 @@ namespace Garretor.Comms.Communicators
                 if (accessResult.Code != ExecuteCode.Done)
                     return new ExecuteResult<TResult>(accessResult);
 
-                // This default is always overwritten, because TryDeserialize must assign its out
-                // parameter.
-                var result = default(TResult);
                 // On failure the result is still returned, holding whatever the deserializer
                 // assigned, with code DeserializeFail.
-                return deserializer.TryDeserialize(accessResult.Result, out result) ?
+                return deserializer.TryDeserialize(accessResult.Result, out var result) ?
                     new ExecuteResult<TResult>(ExecuteCode.Done, result) :
                     new ExecuteResult<TResult>(ExecuteCode.DeserializeFail, result);
             }
