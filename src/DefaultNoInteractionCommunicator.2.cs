@@ -16,7 +16,7 @@ using System.Diagnostics.CodeAnalysis;
 namespace Garretor.Comms.Communicators
 {
     /// <summary>
-    /// 非単次通訊溝通器預設實作
+    /// 非單次通訊溝通器預設實作
     /// </summary>
     /// <typeparam name="TAddress"></typeparam>
     /// <typeparam name="TEle"></typeparam>
