@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 
-using Garretor.Comms;
 using Garretor.Comms.Accessors;
 
 namespace Garretor.Comms.Stubs
